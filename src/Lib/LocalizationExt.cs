@@ -1,0 +1,40 @@
+using System.Text.RegularExpressions;
+
+namespace Bravetix.Lib
+{
+    public static class LocalizationExt
+    {
+        internal static void RemoveRichTextTags(this Localization instance)
+        {
+            ModLib.Info("Applying configs to remove rich text tags from translations");
+
+            var translationKeys = new System.Collections.Generic.List<string>();
+            var translations = instance.m_translations;
+
+            // Matching keys are collected first, then rewritten in a second loop, because changing
+            // the dictionary while iterating it would throw.
+            foreach (var (key, text) in translations.AsTuple())
+            {
+                // Only texts containing both '<' and '>' can carry tags, which skips the regex
+                // work for the rest.
+                if (include(key) && text.Contains("<") && text.Contains(">"))
+                {
+                    translationKeys.Add(key);
+                }
+            }
+
+            foreach (var translationKey in translationKeys)
+            {
+                ModLib.Info($"Tags removed from {translationKey}");
+                translations[translationKey] = translations[translationKey].RemoveRichTextTags();
+            }
+        }
+
+        internal static bool include(string text)
+        {
+            // Each configured entry is treated as a regex pattern; a key is included if any of
+            // them matches.
+            return System.Linq.Enumerable.Any(ModLib.Configs.RemoveRichTextFromTranslations.Value, key => Regex.Match(text, key).Success);
+        }
+    }
+}

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using HarmonyLib;
 using Splatform;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace Bravetix.FixVanilla;
 

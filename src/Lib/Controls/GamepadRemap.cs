@@ -42,7 +42,7 @@ internal static class GamepadRemap
         // L1+Y=GP, keep R3 as an alt
         if (ZInput.InputLayout == InputLayout.buttons_normal)
         {
-            if (ZInput.instance.GetButtonDef("JoyGP").RemapTo(GamepadInput.JoyButtonY, alt: true))
+            if (ZInput.instance.GetButtonDef("JoyGP").RemapTo(GamepadInput.JoyButtonY, altKey: true))
             {
                 ModLogger.Message("> Remap 'Guardian Power' to Y+Alt button");
             }
@@ -53,7 +53,7 @@ internal static class GamepadRemap
             // swapped trigger or the left stick press.
             var remap = ZInput.InputLayout == InputLayout.trigger_swapped ? ControlInputs.TriggerSwappedL : GamepadInput.JoyLStickPress;
 
-            if (ZInput.instance.GetButtonDef("JoyCrouch").RemapTo(remap, alt: false))
+            if (ZInput.instance.GetButtonDef("JoyCrouch").RemapTo(remap, altKey: false))
             {
                 ModLogger.Message($"> Remap 'Crouch' to {remap}");
             }
@@ -78,7 +78,7 @@ internal static class GamepadRemap
         }
 
         // Sit now uses the Select button with alt press
-        if (ZInput.instance.GetButtonDef("JoySit").RemapTo(GamepadInput.JoyButtonStart, alt: true))
+        if (ZInput.instance.GetButtonDef("JoySit").RemapTo(GamepadInput.JoyButtonStart, altKey: true))
         {
             ModLogger.Message("> Remap 'Sit' to Select button with alt press");
         }

@@ -1,0 +1,10 @@
+global using System;
+global using System.Collections.Generic;
+global using System.Linq;
+global using BepInEx;
+global using UnityEngine;
+global using Bravetix;
+global using Bravetix.Lib;
+global using Bravetix.Extensions.Tools;
+global using static Bravetix.Logging<Bravetix.ModLib>;
+global using Bravetix.Lib.Extension;

@@ -1,6 +1,7 @@
 // Stand-in for Valheim's characters (the game, a host program): Character, Humanoid and Player with
 // plain bodies for the moments the project patches.
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public interface Hoverable {
@@ -143,6 +144,8 @@ public class Player : Humanoid {
 
   public bool AlwaysRotateCamera() => InPlaceMode() || m_currentAttack != null;
 
+  /// <summary>Kept out of its callers, as the game's longer method is, so its patch reaches every caller.</summary>
+  [MethodImpl(MethodImplOptions.NoInlining)]
   public void Interact(GameObject go, bool hold, bool alt) => go.GetComponentInParent<Interactable>()?.Interact(this, hold, alt);
 
   /// <summary>The player's input each frame: alt placement, hiding hand items, guardian power and Use.</summary>

@@ -3,6 +3,7 @@
 // project looks up, and nothing is drawn.
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Splatform;
 using TMPro;
 using UnityEngine;
@@ -399,6 +400,8 @@ public class Terminal : MonoBehaviour {
 
   public bool IsCheatsEnabled() => m_cheat && ZNet.instance && ZNet.instance.IsServer();
 
+  /// <summary>Kept out of its callers, as the game's longer method is, so its patch reaches every caller.</summary>
+  [MethodImpl(MethodImplOptions.NoInlining)]
   public void AddString(string text) => m_chatBuffer.Add(text);
 
   /// <summary>Remote commands of a client go to the server; other commands run here when they are valid.</summary>

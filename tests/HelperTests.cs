@@ -293,6 +293,9 @@ public class HelperTests : GameTest {
       fx = blade.PlayFX("TestFx");
       Assert.Equal(blade.transform.position, fx.transform.position);
       Assert.Null(FX.Play("NoSuchFx", blade));
+      var material = new Material();
+      material.SetGlow(2f);
+      Assert.Equal(Color.white * 2f, material.GetColor(Shader.PropertyToID("_EmissionColor")));
     } finally {
       net.m_netTime = time;
       net.m_players.RemoveAll(p => p.m_name == "Ann");

@@ -9,11 +9,9 @@ namespace UnityEngine {
   public static class Time {
     public static float time => (float)timeAsDouble;
     public static double timeAsDouble { get; private set; }
-    public static float deltaTime { get; private set; }
     public static int frameCount { get; private set; }
 
     internal static void Advance(float seconds) {
-      deltaTime = seconds;
       timeAsDouble += seconds;
       frameCount++;
     }
@@ -87,7 +85,6 @@ namespace UnityEngine {
 
   public static class Debug {
     public static void Log(object message) => Console.WriteLine(message);
-    public static void LogWarning(object message) => Console.WriteLine($"Warning: {message}");
     public static void LogError(object message) => Console.Error.WriteLine($"Error: {message}");
   }
 
@@ -101,8 +98,6 @@ namespace UnityEngine {
 
     public static int GetInt(string key, int defaultValue = 0) =>
       Values.TryGetValue(key, out var value) ? (int)value : defaultValue;
-
-    public static void SetInt(string key, int value) => Values[key] = value;
   }
 
   public static class Shader {
@@ -118,7 +113,6 @@ namespace UnityEngine {
     private readonly Dictionary<int, object> _properties = new();
 
     public void SetFloat(int id, float value) => _properties[id] = value;
-    public float GetFloat(int id) => _properties.TryGetValue(id, out var value) ? (float)value : 0f;
     public void SetColor(int id, Color value) => _properties[id] = value;
     public Color GetColor(int id) => _properties.TryGetValue(id, out var value) ? (Color)value : default;
   }

@@ -3,15 +3,6 @@
 using System;
 
 namespace UnityEngine {
-  public struct Vector2 {
-    public float x, y;
-
-    public Vector2(float x, float y) {
-      this.x = x;
-      this.y = y;
-    }
-  }
-
   public struct Vector2Int {
     public int x, y;
 
@@ -80,12 +71,6 @@ namespace UnityEngine {
     }
 
     public static Quaternion identity => new(0, 0, 0, 1);
-
-    public static Quaternion AngleAxis(float angle, Vector3 axis) {
-      var half = angle * MathF.PI / 360f;
-      var a = axis.normalized * MathF.Sin(half);
-      return new Quaternion(a.x, a.y, a.z, MathF.Cos(half));
-    }
 
     public static Vector3 operator *(Quaternion q, Vector3 v) {
       var u = new Vector3(q.x, q.y, q.z);

@@ -15,20 +15,20 @@ public class AdminTests : GameTest, IDisposable {
   private readonly List<string> _sent = new();
   private readonly List<GameObject> _made = new();
   private readonly Dictionary<ConfigEntry<bool>, bool> _configs = new();
-  private readonly (bool, bool, SyncedList, string, ZRpc, bool, bool, Player, bool, Vector3) _saved;
+  private readonly (bool, bool, SyncedList, string, ZRpc, bool, Game, Player, bool, Vector3) _saved;
 
   public AdminTests() {
     var net = ZNet.instance;
     _saved = (net.m_isServer, net.m_isDedicated, net.m_adminList, net.m_localUserId, net.m_serverRpc, Terminal.m_cheat,
-      Game.instance.m_firstSpawn, Player.m_localPlayer, Terminal.commands["listkeys"].RemoteCommand, ZInput.pointerPosition);
-    Game.instance.m_firstSpawn = false;
+      Game.instance, Player.m_localPlayer, Terminal.commands["listkeys"].RemoteCommand, ZInput.pointerPosition);
+    FirstSpawn(false); // each test plays in a session of its own, past its first spawn
     new Terminal.ConsoleCommand("rcheat", "", args => args.Context.AddString("ran"), true, remoteCommand: true);
   }
 
   public void Dispose() {
     var net = ZNet.instance;
     (net.m_isServer, net.m_isDedicated, net.m_adminList, net.m_localUserId, net.m_serverRpc, Terminal.m_cheat,
-      Game.instance.m_firstSpawn, Player.m_localPlayer, Terminal.commands["listkeys"].RemoteCommand, ZInput.pointerPosition) = _saved;
+      Game.instance, Player.m_localPlayer, Terminal.commands["listkeys"].RemoteCommand, ZInput.pointerPosition) = _saved;
     foreach (var (entry, value) in _configs) entry.Value = value;
     foreach (var go in _made) Object.Destroy(go);
     Chainloader.PluginInfos.Remove("server_devcommands");
@@ -46,6 +46,7 @@ public class AdminTests : GameTest, IDisposable {
       var player = FirstSpawn(true);
       Assert.Equal(dev, Terminal.m_cheat);
       Assert.True(player.m_godMode && player.m_ghostMode && !player.m_noPlacementCost);
+      Assert.False(Respawn().m_godMode);
     }
 
     Assert.False(FirstSpawn(false).m_godMode);
@@ -64,12 +65,15 @@ public class AdminTests : GameTest, IDisposable {
     bool[] Allowed(bool admin) {
       Client(admin);
       chat.TryRunCommand("rcheat");
-      return [chat.IsCheatsEnabled(), Terminal.commands["save"].IsValid(chat), chat.isAllowedCommand(Terminal.commands["god"]),
+      return [chat.IsCheatsEnabled(), Terminal.commands["save"].IsValid(chat), GodFromChat(),
         chest.CheckAccess(5), PrivateArea.CheckAccess(Vector3.zero), _sent.Remove("rcheat")];
     }
 
     Assert.All(Allowed(true), Assert.True);
     Assert.All(Allowed(false), Assert.False);
+    Set(Configs.AdminProcessChatSlash, false);
+    Client(true);
+    Assert.Equal((false, true), (GodFromChat(), GodFromChat(true)));
     Assert.True(DevCommandsRefused(false));
     Assert.True(DevCommandsRefused(true, true));
     Assert.False(DevCommandsRefused(true));
@@ -158,6 +162,13 @@ public class AdminTests : GameTest, IDisposable {
     return player;
   }
 
+  /// <summary>Runs the god cheat from the chat on a new player; true when it ran.</summary>
+  private bool GodFromChat(bool skipAllowedCheck = false) {
+    var player = Spawn();
+    Chat.instance.TryRunCommand("god", skipAllowedCheck: skipAllowedCheck);
+    return player.InGodMode();
+  }
+
   private Vector3 Click(bool admin) {
     Client(admin);
     var player = Spawn();
@@ -165,10 +176,17 @@ public class AdminTests : GameTest, IDisposable {
     return player.transform.position;
   }
 
+  /// <summary>The first spawn of a new game session.</summary>
   private Player FirstSpawn(bool admin) {
     Client(admin);
-    Game.instance.m_firstSpawn = true;
-    return Spawn();
+    _made.Add(new GameObject("Game").AddComponent<Game>().gameObject);
+    return Respawn();
+  }
+
+  private Player Respawn() {
+    var player = Game.instance.Respawn(Vector3.zero);
+    _made.Add(player.gameObject);
+    return player;
   }
 
   /// <summary>Runs devcommands from cheat mode; true when it was refused and cheat mode kept.</summary>

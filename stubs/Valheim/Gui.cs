@@ -375,7 +375,8 @@ public class Terminal : MonoBehaviour {
     }
 
     public bool IsValid(Terminal context, bool skipAllowedCheck = false) =>
-      (!IsCheat || context.IsCheatsEnabled()) && (!OnlyServer || ZNet.instance.IsServer());
+      (!IsCheat || context.IsCheatsEnabled()) && (skipAllowedCheck || context.isAllowedCommand(this)) &&
+      (!OnlyServer || ZNet.instance.IsServer());
 
     public void RunAction(ConsoleEventArgs args) => action(args);
   }
@@ -399,6 +400,8 @@ public class Terminal : MonoBehaviour {
   private static bool Toggle(ConsoleEventArgs args, bool current) => args.Args.Length > 1 ? args.Args[1] == "on" : !current;
 
   public bool IsCheatsEnabled() => m_cheat && ZNet.instance && ZNet.instance.IsServer();
+
+  public virtual bool isAllowedCommand(ConsoleCommand cmd) => true;
 
   /// <summary>Kept out of its callers, as the game's longer method is, so its patch reaches every caller.</summary>
   [MethodImpl(MethodImplOptions.NoInlining)]
@@ -431,7 +434,8 @@ public class Chat : Terminal {
 
   public void Awake() => instance = this;
 
-  public bool isAllowedCommand(ConsoleCommand cmd) => !cmd.IsCheat;
+  /// <summary>The chat's own rule: no cheat commands.</summary>
+  public override bool isAllowedCommand(ConsoleCommand cmd) => !cmd.IsCheat;
 }
 
 public class MessageHud : MonoBehaviour {

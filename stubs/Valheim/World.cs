@@ -143,6 +143,13 @@ public class Game : MonoBehaviour {
     Player.m_localPlayer = player;
     return player;
   }
+
+  /// <summary>The game's respawn: spawns the local player; the first spawn of a session clears m_firstSpawn.</summary>
+  public Player Respawn(Vector3 spawnPoint) {
+    var player = SpawnPlayer(spawnPoint);
+    m_firstSpawn = false;
+    return player;
+  }
 }
 
 public class GameCamera : MonoBehaviour {

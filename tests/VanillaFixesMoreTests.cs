@@ -69,7 +69,7 @@ public class VanillaFixesMoreTests : GameTest {
       hints.ApplySettings();
     }
 
-    Assert.Equal(Localization.instance.Localize("$KEY_MouseRight"), key.text);
+    Assert.Equal("RIGHTBUTTON", key.text);
     Assert.True(dodge.GetChild(2).gameObject.activeSelf && dodge.GetChild(3).gameObject.activeSelf);
   }
 

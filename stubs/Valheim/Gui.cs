@@ -1,4 +1,4 @@
-// Stand-in for Valheim's screens (the game, a host program): inventory, key hints, HUD, map, text input,
+// Stand-in for Valheim's screens (the game, a host program): inventory, key hints, the barber, HUD, map, text input,
 // help texts, terminal and chat, messages and the player list; each builds in Awake the parts the
 // project looks up, and nothing is drawn.
 using System.Collections.Generic;
@@ -234,8 +234,10 @@ public class KeyHints : MonoBehaviour {
         GuiParts.Text("Key", GuiParts.Node("key_bkg (1)", node).transform, "$KEY_Jump");
       }
 
+      // The container bar's gamepad texts give the key first, the others the label first.
       foreach (var gamepadHint in hint == "Copy" ? new[] { "Copy Alt1-2", "Copy Default" } : [hint]) {
-        GuiParts.Text("Text - " + gamepadHint, gamepad, $"{gamepadHint}   <mspace=0.6em>$KEY_Joy{hint.Replace(" ", "")}</mspace>");
+        var key = $"<mspace=0.6em>$KEY_Joy{hint.Replace(" ", "")}</mspace>";
+        GuiParts.Text("Text - " + gamepadHint, gamepad, name == "ContainerHints" ? $"{key}   {gamepadHint}" : $"{gamepadHint}   {key}");
       }
     }
 
@@ -245,17 +247,32 @@ public class KeyHints : MonoBehaviour {
 
   public void ApplySettings() => m_keyHintsEnabled = PlayerPrefs.GetInt("KeyHints", 1) == 1;
 
-  /// <summary>Shows the bar of what the player is doing: building, the inventory with or without a container, or fighting.</summary>
+  /// <summary>
+  /// Shows the bar of what the player is doing: building, the inventory with or without a container, the barber, the
+  /// radial menu, fishing with a rod, or fighting.
+  /// </summary>
   public void UpdateHints() {
     var player = Player.m_localPlayer;
     var inventory = InventoryGui.IsVisible();
     var container = inventory && InventoryGui.instance.IsContainerOpen();
     var building = !inventory && player && player.InPlaceMode();
+    var menu = inventory || building || PlayerCustomizaton.IsBarberGuiVisible() || Hud.InRadial();
+    var fishing = !menu && player && player.m_rightItem?.m_shared.m_animationState == ItemDrop.ItemData.AnimationState.FishingRod;
     m_buildHints.SetActive(m_keyHintsEnabled && building);
     m_inventoryHints.SetActive(m_keyHintsEnabled && inventory && !container);
     m_inventoryWithContainerHints.SetActive(m_keyHintsEnabled && container);
-    m_combatHints.SetActive(m_keyHintsEnabled && !inventory && !building && player);
+    m_barberHints.SetActive(m_keyHintsEnabled && PlayerCustomizaton.IsBarberGuiVisible());
+    m_radialHints.SetActive(m_keyHintsEnabled && Hud.InRadial());
+    m_fishingHints.SetActive(m_keyHintsEnabled && fishing);
+    m_combatHints.SetActive(m_keyHintsEnabled && !menu && !fishing && player);
   }
+}
+
+/// <summary>The barber's screen, where the player picks hair and beard.</summary>
+public static class PlayerCustomizaton {
+  public static bool m_barberGuiVisible;
+
+  public static bool IsBarberGuiVisible() => m_barberGuiVisible;
 }
 
 public class Hud : MonoBehaviour {

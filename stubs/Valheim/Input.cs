@@ -68,7 +68,7 @@ public class ZInput {
     "Use", "<Keyboard>/e", "JoyUse", "<Gamepad>/buttonSouth",
     "AltPlace", "<Keyboard>/leftShift", "JoyAltPlace", "<Gamepad>/leftStickPress",
     "AltKeys", "<Keyboard>/leftCtrl", "JoyAltKeys", "<Gamepad>/leftShoulder",
-    "AutoRun", "<Keyboard>/q", "Inventory", "<Keyboard>/tab", "AltDodge", "",
+    "AutoRun", "<Keyboard>/q", "Inventory", "<Keyboard>/tab", "AltDodge", "", "MouseRight", "<Mouse>/rightButton",
     "JoyButtonY", "<Gamepad>/buttonNorth", "JoyButtonB", "<Gamepad>/buttonEast", "JoyButtonX", "<Gamepad>/buttonWest",
     "JoyLTrigger", "<Gamepad>/leftTrigger", "JoyRTrigger", "<Gamepad>/rightTrigger",
     "JoyLBumper", "<Gamepad>/leftShoulder", "JoyRBumper", "<Gamepad>/rightShoulder", "JoyLStick", "<Gamepad>/leftStickPress",

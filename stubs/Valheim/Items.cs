@@ -29,6 +29,8 @@ public class ItemDrop : MonoBehaviour {
       AmmoNonEquipable, Trinket,
     }
 
+    public enum AnimationState { Unarmed, FishingRod }
+
     public ItemData Clone() {
       var clone = (ItemData)MemberwiseClone();
       clone.m_customData = new Dictionary<string, string>(m_customData);
@@ -50,6 +52,7 @@ public class ItemDrop : MonoBehaviour {
     public class SharedData {
       public string m_name = "";
       public ItemType m_itemType;
+      public AnimationState m_animationState;
       public int m_maxStackSize = 1;
       public float m_timedBlockBonus, m_weight = 1f, m_damage;
       public Sprite[] m_icons = [];

@@ -38,16 +38,45 @@ public class KeyHintTests : GameTest {
       KeyHint.SetVisible(HintType.Bow, "TestHint", false);
       Assert.False(key.activeSelf || pad.gameObject.activeSelf);
 
+      // A skipped update keeps the type; gamepad labels follow the given type, the container's come after the key; a
+      // hint without a keyboard node still sets its gamepad node; the built-in name overload records this mod.
+      Frame.Step(0.05f);
+      KeyHints.instance.UpdateHints();
+      KeyHint.SetVisible("TestHint", false);
+      var container = KeyHints.instance.m_inventoryWithContainerHints.transform;
+      KeyHint.Create(HintType.Container, "Stash");
+      KeyHint.SetLabel(HintType.Container, "Stash", "Keep");
+      KeyHint.SetLabel(HintType.Container, HintName.Transfer, "Move");
+      Assert.EndsWith(">Keep", container.Find("Gamepad/Text - Stash").GetComponent<TMP_Text>().text);
+      Assert.EndsWith(">Move", container.Find("Gamepad/Text - Transfer").GetComponent<TMP_Text>().text);
+      KeyHint.SetVisible(HintType.Build, "Copy Default", false);
+      Assert.False(KeyHints.instance.m_buildHints.transform.Find("Gamepad/Text - Copy Default").gameObject.activeSelf);
+      KeyHint.Create(HintType.Bow, HintName.Block, 0);
+      var block = combat.Find("Keyboard").GetChild(0).gameObject;
+
+      // The game shows the fishing, barber and radial bars.
+      var shown = "";
+      foreach (var type in new[] { HintType.Fishing, HintType.Barber, HintType.Radial })
+        KeyHint.SetEvent(type, () => shown += type);
+      player.m_rightItem.m_shared.m_animationState = ItemDrop.ItemData.AnimationState.FishingRod;
+      Update();
+      PlayerCustomizaton.m_barberGuiVisible = true;
+      Update();
+      (PlayerCustomizaton.m_barberGuiVisible, Hud.instance.m_radialOpen) = (false, true);
+      Update();
+      Assert.Equal("FishingBarberRadial", shown);
+
       Configs.UpdateKeyHints.Value = false;
       Update();
       Assert.Equal(1, bow);
       Configs.UpdateKeyHints.Value = true;
       KeyHint.RemoveAll(typeof(KeyHintTests).Assembly);
-      Assert.False(key || pad.gameObject);
+      Assert.False(key || pad.gameObject || block);
       Update();
       Assert.Equal(1, bow);
     } finally {
       Configs.UpdateKeyHints.Value = true;
+      Hud.instance.m_radialOpen = PlayerCustomizaton.m_barberGuiVisible = false;
       Restore(player, previous);
     }
   }
@@ -63,7 +92,7 @@ public class KeyHintTests : GameTest {
       Update();
       Frame.Step(0.15f);
       KeyHints.instance.UpdateHints();
-      Assert.Equal((1, HintType.None), (runs, KeyHint.ActiveType));
+      Assert.Equal((1, HintType.Combat), (runs, KeyHint.ActiveType));
       Frame.Step(0.15f);
       KeyHints.instance.UpdateHints();
       Assert.Equal((2, HintType.Combat), (runs, KeyHint.ActiveType));

@@ -184,10 +184,7 @@ public static class KeyHint
     /// <param name="startVisible">Start as visible, defaults to not visible</param>
     public static void Create(HintType hintType, HintName hintName, int index = -1, bool startVisible = false)
     {
-        // This overload does not capture the calling assembly itself. It goes through the string
-        // overload, which records this library as the owner. RemoveAll for the mod's own assembly
-        // will not find these hints.
-        Create(hintType, HintNodeNames[hintName], index, startVisible);
+        Create(Assembly.GetCallingAssembly(), hintType, HintNodeNames[hintName], index, startVisible);
     }
 
     /// <summary>
@@ -234,7 +231,9 @@ public static class KeyHint
         if (index >= 0) gamepad.transform.SetSiblingIndex(index);
         gamepad.name = $"Text - {hintName}";
         // You need to localize a gamepad/xbox
-        gamepad.GetComponent<TMP_Text>().text = $"${hintName}   <mspace=0.6em>$KEY_Joy{hintName}</mspace>";
+        gamepad.GetComponent<TMP_Text>().text = hintType == HintType.Container
+            ? $"<mspace=0.6em>$KEY_Joy{hintName}</mspace>   ${hintName}"
+            : $"${hintName}   <mspace=0.6em>$KEY_Joy{hintName}</mspace>";
         // Gamepad paths go through Transform.Find, where '/' separates levels. Any child name
         // holding '/' could never be found, so '/' is replaced with '-' on every sibling.
         foreach (Transform gamepadChild in gamepadHint)
@@ -347,8 +346,7 @@ public static class KeyHint
     /// <param name="isVisible">true to show, false to hide</param>
     public static void SetVisible(ActionString action, bool isVisible)
     {
-        // ActiveType is None outside a processed update, and GetHintRoot throws for None. Call
-        // these overloads from inside the update callbacks.
+        // ActiveType is None while no hint root is shown, and GetHintRoot throws for None.
         SetVisible(ActiveType, action.Name, isVisible);
     }
 
@@ -536,20 +534,18 @@ public static class KeyHint
 
             var hintRoot = GetHintRoot(hintType);
             var hintNode = hintRoot.transform.Find(path);
-            // A missing node returns, which also skips the paths after it, rather than continuing.
+            // A missing node is skipped, and the paths after it are still set.
             if (!hintNode)
             {
                 Logging<ModLib>.Warning($"{hintName} node not found: {path}");
-                return;
+                continue;
             }
 
             if (isGamepad)
             {
                 if (label != null)
                 {
-                    // The regex is chosen by ActiveType, not by hintType, so an explicit hintType
-                    // does not change it.
-                    var regex = ActiveType == HintType.Container ? GamepadLabelRight : GamepadLabelLeft;
+                    var regex = hintType == HintType.Container ? GamepadLabelRight : GamepadLabelLeft;
                     var hintText = hintNode.GetComponent<TMP_Text>();
                     hintText.text = regex.Replace(hintText.text, label);
                 }
@@ -575,17 +571,18 @@ public static class KeyHint
     {
         if (!IsFeatureEnabled) return;
 
-        // Default to None in case this doesn't get called for some reason
-        ActiveType = HintType.None;
-
         // Don't process anything if key hints are disabled
-        if (!KeyHints.instance.m_keyHintsEnabled) return;
+        if (!KeyHints.instance.m_keyHintsEnabled)
+        {
+            ActiveType = HintType.None;
+            return;
+        }
 
         // Don't do any more than what is already being done
         if (!UI.IsOpen && Time.timeAsDouble < _lastUpdateTime + UpdateDelay) return;
 
-        // The timer only advances on processed updates. Skipped updates keep the old ActiveType of
-        // None.
+        // The timer only advances on processed updates. Skipped updates keep the last processed
+        // ActiveType.
         _lastUpdateTime = Time.timeAsDouble;
         ActiveType = GetActiveType();
 

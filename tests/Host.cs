@@ -29,7 +29,7 @@ public abstract class GameTest {
 
 /// <summary>
 /// Another Bravetix mod, loaded beside ModLib: it can ask for the gamepad remap, give a help page,
-/// receive interop messages, and it hot-loads one prefab at the prefab moment.
+/// receive interop messages, and two handlers hot-load one prefab each at the prefab moment.
 /// </summary>
 [BepInPlugin(GUID, "Test mod", "1.0.0")]
 public class TestMod : BravetixMod<TestMod> {
@@ -38,7 +38,7 @@ public class TestMod : BravetixMod<TestMod> {
   public HelpInfo Help;
   public object Received;
   public int PrefabInits;
-  public GameObject HotPrefab;
+  public GameObject HotPrefab, HotPiece;
 
   protected override bool IsGamepadRemapRequested => AsksForRemap;
 
@@ -50,6 +50,7 @@ public class TestMod : BravetixMod<TestMod> {
       PrefabInits++;
       return [HotPrefab = new GameObject("TestHotPrefab")];
     };
+    HotLoad.PrefabInit += () => [HotPiece = new GameObject("TestHotPiece")];
   }
 
   /// <summary>Keeps what it is sent; a request's array gets its argument back as the reply.</summary>

@@ -144,18 +144,19 @@ public class LibraryTests : GameTest {
   [Fact]
   public void J35_HotLoadRunsOnceTracksAndRestores() {
     var mod = TestMod.Instance;
-    var hot = mod.HotPrefab;
+    var (hot, piece) = (mod.HotPrefab, mod.HotPiece);
     Assert.Equal(1, mod.PrefabInits);
-    Assert.True(hot);
+    Assert.True(hot && piece);
     var (old, scene) = (ZNetScene.instance, WakeScene());
     try {
       Assert.Equal(1, mod.PrefabInits);
       Assert.True(hot);
       mod.HotLoad.RestoreAll();
-      Assert.False(hot);
+      Assert.False(hot || piece);
     } finally {
       Leave(old, scene);
       if (!mod.HotPrefab) mod.HotLoad.Track(mod.HotPrefab = new GameObject("TestHotPrefab"));
+      if (!mod.HotPiece) mod.HotLoad.Track(mod.HotPiece = new GameObject("TestHotPiece"));
     }
   }
 

@@ -52,10 +52,10 @@ public class HotLoad {
 
     Logging<ModLib>.Info("Prefab Init");
 
-    // With no subscribers nothing is tracked, but the method still counts as invoked.
-    var pieces = PrefabInit?.Invoke() ?? [];
-
-    foreach (var piece in pieces) Track(piece);
+    // With no subscribers nothing is tracked, but the method still counts as invoked. Each handler
+    // is called on its own, so the objects of every handler are tracked.
+    foreach (Func<IEnumerable<UnityEngine.Object>> handler in PrefabInit?.GetInvocationList() ?? [])
+      foreach (var piece in handler() ?? []) Track(piece);
 
     IsPrefabInitInvoked = true;
   }

@@ -76,13 +76,13 @@ public class LibraryTests : GameTest {
   [Fact]
   public void StringList_ParsesNullBlanksAndRejectsBadRequirements() {
     Assert.Empty(StringList.Parse(null));
-    Assert.Equal(["a", "", "b"], StringList.Parse(" a ,, , b,"));
+    Assert.Equal(["a", "b"], StringList.Parse(" a ,, , b,"));
     Assert.Empty(StringList.Parse("LibWood").ToRequirementConfigs());
     Assert.Empty(StringList.Parse("LibWood:two").ToRequirementConfigs());
     Assert.Empty(StringList.Parse("LibWood:2:1:maybe").ToRequirementConfigs());
     Assert.Empty(StringList.Parse("a:1, a:2").ToDictionary());
     Assert.Empty(StringList.Parse("a").ToDictionary());
-    Assert.Throws<NullReferenceException>(() => StringList.Parse("LibMissing:1").ToRequirements());
+    Assert.Empty(StringList.Parse("LibMissing:1").ToRequirements());
   }
 
   [Fact]

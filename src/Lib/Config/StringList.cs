@@ -48,14 +48,15 @@ namespace Bravetix.Lib.Config
 
 		public static StringList Parse(string str)
 		{
-			// Null gives an empty list. Empty pieces are dropped before trimming, so "a, ,b" still
-			// keeps one blank element.
+			// Null gives an empty list. Pieces are trimmed before blank ones are dropped, so "a, ,b"
+			// gives two elements.
 			if (str == null)
 				return Empty;
 			var seq = str
 				.Split([ElementSeparator],
 					StringSplitOptions.RemoveEmptyEntries)
-				.Select(s => s.Trim());
+				.Select(s => s.Trim())
+				.Where(s => s.Length > 0);
 			return new StringList(seq);
 		}
 
@@ -168,9 +169,14 @@ namespace Bravetix.Lib.Config
 
 		public Piece.Requirement[] ToRequirements(char splitChar = FieldSeparator)
 		{
-			// An unknown item name makes GetItemPrefab return null, and GetComponent then throws
-			// outside any catch.
-			return this.ToRequirementConfigs(splitChar).Select(config => new Piece.Requirement()
+			// An unknown item name is logged like a parse error and gives an empty array.
+			var configs = this.ToRequirementConfigs(splitChar);
+			if (configs.FirstOrDefault(config => !ObjectDB.instance.GetItemPrefab(config.Item)) is { } bad)
+			{
+				Logging<ModLib>.Error($"Unable to parse requirements. Unknown item {bad.Item} {this}");
+				return [];
+			}
+			return configs.Select(config => new Piece.Requirement()
 			{
 				m_resItem = ObjectDB.instance.GetItemPrefab(config.Item).GetComponent<ItemDrop>(),
 				m_amount = config.Amount,

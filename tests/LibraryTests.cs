@@ -98,6 +98,7 @@ public class LibraryTests : GameTest {
         Assert.Same(prefab, GlobalStatic.GetPrefab("LibPiece(Clone)"));
         Assert.Same(prefab.GetComponent<Piece>(), GlobalStatic.GetPrefab<Piece>("LibPiece", on));
         Assert.Same(prefab, GlobalStatic.GetPrefab("LibPiece".GetStableHashCode()));
+        Assert.Same(prefab.GetComponent<Piece>(), GlobalStatic.GetPrefab<Piece>("LibPiece".GetStableHashCode(), on));
         Assert.True(GlobalStatic.TryGetPrefab("LibItem".GetStableHashCode(), out ItemDrop drop, on));
         Assert.Same(item.GetComponent<ItemDrop>(), drop);
         Assert.False(GlobalStatic.TryGetPrefab("LibNothing", out _));

@@ -93,7 +93,8 @@ public static class GlobalStatic {
       return default;
     }
 
-    // A cache miss falls through to the item table, so hashes that are not items are not found.
+    // A cache miss falls through to the scene's prefabs, then the item table, as the lookup by name
+    // does.
     if (ModLib.Configs.EnablePrefabLookupCache.Value && useCache) {
       if (CachePrefabByHash.TryGetValue((prefabHash, typeof(T)), out var obj)) {
         return (T)obj;
@@ -104,7 +105,8 @@ public static class GlobalStatic {
       }
     }
 
-    if (!ObjectDB.instance.TryGetItemPrefab(prefabHash, out GameObject prefab)) {
+    var prefab = ZNetScene.instance ? ZNetScene.instance.GetPrefab(prefabHash) : null;
+    if (!prefab && !ObjectDB.instance.TryGetItemPrefab(prefabHash, out prefab)) {
       if (IsEnabled) {
         Warning($"Prefab is missing: {prefabHash}");
       }

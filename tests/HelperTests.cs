@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Bravetix.Components;
 using Bravetix.Lib;
@@ -91,7 +92,9 @@ public class HelperTests : GameTest {
     var player = Game.instance.SpawnPlayer(Vector3.forward * 50f);
     var ward = new GameObject("ward").AddComponent<PrivateArea>();
     var controls = new GameObject("ship").AddComponent<ShipControlls>();
+    var culture = CultureInfo.CurrentCulture;
     try {
+      CultureInfo.CurrentCulture = new CultureInfo("de-DE");
       player.AddUniqueKeyValue("invrows", 6);
       player.AddUniqueKeyValue("speed", 1.5f);
       player.RefreshInventorySize();
@@ -126,6 +129,7 @@ public class HelperTests : GameTest {
     } finally {
       foreach (var go in new[] { player.gameObject, ward.gameObject, controls.gameObject }) Object.Destroy(go);
       Player.m_localPlayer = local;
+      CultureInfo.CurrentCulture = culture;
     }
   }
 

@@ -25,11 +25,10 @@ public static class PlayerExt {
   }
 
   /// <summary>
-  /// Formats with the current culture, so a comma decimal written here may fail
-  /// TryGetUniqueKeyFloat, which reads invariant.
+  /// Formats with the invariant culture, as TryGetUniqueKeyFloat reads.
   /// </summary>
   public static void AddUniqueKeyValue(this Player player, string key, float value, string format = "F") {
-    player.AddUniqueKeyValue(key, value.ToString(format));
+    player.AddUniqueKeyValue(key, value.ToString(format, CultureInfo.InvariantCulture));
   }
 
   /// <summary>

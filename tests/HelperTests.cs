@@ -190,6 +190,9 @@ public class HelperTests : GameTest {
       Assert.Equal(57, inv.SumItemsByName()["$wood"]);
       Assert.Equal("TestWood", inv.GetAllItems()[1].GetPrefabName());
       Assert.True(inv.ContainsItemByPrefab(wood.gameObject) && inv.HaveItemData(stack.Clone()));
+      var blessed = stack.Clone();
+      blessed.SetTooltipExtra("Blessed");
+      Assert.False(inv.HaveItemData(blessed));
       Assert.Same(recipe, db.GetRecipe(wood));
       Assert.Same(bench, PrefabManager.Instance.GetCraftingStation("Workbench"));
 
@@ -206,6 +209,12 @@ public class HelperTests : GameTest {
       Assert.Same(sword, player.RightItem);
       inv.SwapItem(sword, inv, stack);
       Assert.False(sword.m_equipped || stack.m_equipped);
+      var shield = new Item { m_shared = { m_itemType = Type.Shield } };
+      inv.AddItem(shield);
+      player.EquipItem(sword);
+      player.EquipItem(shield);
+      inv.SwapItem(sword, inv, shield);
+      Assert.True(sword.m_equipped && shield.m_equipped);
 
       var pile = new GameObject("wood_pile(Clone)").AddComponent<Piece>();
       pile.transform.SetParent(bench.transform);
@@ -223,6 +232,7 @@ public class HelperTests : GameTest {
       Assert.True(amounts[1].activeSelf);
       Frame.Step();
       Assert.True(amounts[0].activeSelf && !amounts[1].activeSelf);
+      Assert.All(new[] { 2, -2 }, i => Assert.Throws<System.ArgumentOutOfRangeException>(() => grid.ShowAmountText(true, i)));
 
       var gui = InventoryGui.instance;
       var button = gui.m_stackAllButton.gameObject;

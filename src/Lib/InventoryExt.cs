@@ -70,9 +70,8 @@ namespace Bravetix.Lib
 
             var player = Player.m_localPlayer;
 
-            // Only one side is handled: if both items were equipped, only the first is swapped in
-            // the equipment.
-            if (equipped1)
+            // When both items were equipped, both stay equipped.
+            if (equipped1 && !equipped2)
             {
                 player.UnequipItem(thisItem, triggerEquipEffects: false);
                 // The new item is equipped only when it can take the same slot, meaning the same
@@ -82,7 +81,7 @@ namespace Bravetix.Lib
                     player.EquipItem(otherItem, false);
                 }
             }
-            else if (equipped2)
+            else if (equipped2 && !equipped1)
             {
                 player.UnequipItem(otherItem, triggerEquipEffects: false);
                 if (thisItem.m_shared.m_itemType == otherItem.m_shared.m_itemType || (thisItem.IsWeapon() && otherItem.IsWeapon()))

@@ -23,9 +23,9 @@ namespace Bravetix.Lib
                 return;
             }
 
-            // Only indices above Count are rejected here; an index equal to Count, or another
-            // negative value, still reaches the deferred indexer.
-            if (grid.m_elements.Count < index)
+            // An index past the elements, or a negative one other than -1, is rejected here rather
+            // than in the deferred indexer.
+            if (grid.m_elements.Count <= index || index < -1)
             {
                 throw new ArgumentOutOfRangeException(nameof(index));
             }

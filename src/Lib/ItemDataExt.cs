@@ -167,10 +167,11 @@ namespace Bravetix.Lib
                 && item.m_variant == other.m_variant
                 && item.m_quality == other.m_quality
                 && UnityEngine.Mathf.Approximately(item.m_durability, other.m_durability)
+                && item.m_customData.Count == other.m_customData.Count
             )
             {
-                // Every custom data entry of item must exist with the same value on other; keys
-                // present only on other are not checked.
+                // Every custom data entry of item must exist with the same value on other; with the
+                // counts equal, other has no keys of its own either.
                 foreach (var pair in item.m_customData)
                 {
                     if (!other.m_customData.TryGetValue(pair.Key, out var value))

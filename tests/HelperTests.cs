@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Bravetix.Components;
 using Bravetix.Lib;
@@ -91,7 +92,9 @@ public class HelperTests : GameTest {
     var player = Game.instance.SpawnPlayer(Vector3.forward * 50f);
     var ward = new GameObject("ward").AddComponent<PrivateArea>();
     var controls = new GameObject("ship").AddComponent<ShipControlls>();
+    var culture = CultureInfo.CurrentCulture;
     try {
+      CultureInfo.CurrentCulture = new CultureInfo("de-DE");
       player.AddUniqueKeyValue("invrows", 6);
       player.AddUniqueKeyValue("speed", 1.5f);
       player.RefreshInventorySize();
@@ -126,6 +129,7 @@ public class HelperTests : GameTest {
     } finally {
       foreach (var go in new[] { player.gameObject, ward.gameObject, controls.gameObject }) Object.Destroy(go);
       Player.m_localPlayer = local;
+      CultureInfo.CurrentCulture = culture;
     }
   }
 
@@ -186,6 +190,9 @@ public class HelperTests : GameTest {
       Assert.Equal(57, inv.SumItemsByName()["$wood"]);
       Assert.Equal("TestWood", inv.GetAllItems()[1].GetPrefabName());
       Assert.True(inv.ContainsItemByPrefab(wood.gameObject) && inv.HaveItemData(stack.Clone()));
+      var blessed = stack.Clone();
+      blessed.SetTooltipExtra("Blessed");
+      Assert.False(inv.HaveItemData(blessed));
       Assert.Same(recipe, db.GetRecipe(wood));
       Assert.Same(bench, PrefabManager.Instance.GetCraftingStation("Workbench"));
 
@@ -202,6 +209,12 @@ public class HelperTests : GameTest {
       Assert.Same(sword, player.RightItem);
       inv.SwapItem(sword, inv, stack);
       Assert.False(sword.m_equipped || stack.m_equipped);
+      var shield = new Item { m_shared = { m_itemType = Type.Shield } };
+      inv.AddItem(shield);
+      player.EquipItem(sword);
+      player.EquipItem(shield);
+      inv.SwapItem(sword, inv, shield);
+      Assert.True(sword.m_equipped && shield.m_equipped);
 
       var pile = new GameObject("wood_pile(Clone)").AddComponent<Piece>();
       pile.transform.SetParent(bench.transform);
@@ -219,6 +232,7 @@ public class HelperTests : GameTest {
       Assert.True(amounts[1].activeSelf);
       Frame.Step();
       Assert.True(amounts[0].activeSelf && !amounts[1].activeSelf);
+      Assert.All(new[] { 2, -2 }, i => Assert.Throws<System.ArgumentOutOfRangeException>(() => grid.ShowAmountText(true, i)));
 
       var gui = InventoryGui.instance;
       var button = gui.m_stackAllButton.gameObject;

@@ -76,13 +76,13 @@ public class LibraryTests : GameTest {
   [Fact]
   public void StringList_ParsesNullBlanksAndRejectsBadRequirements() {
     Assert.Empty(StringList.Parse(null));
-    Assert.Equal(["a", "", "b"], StringList.Parse(" a ,, , b,"));
+    Assert.Equal(["a", "b"], StringList.Parse(" a ,, , b,"));
     Assert.Empty(StringList.Parse("LibWood").ToRequirementConfigs());
     Assert.Empty(StringList.Parse("LibWood:two").ToRequirementConfigs());
     Assert.Empty(StringList.Parse("LibWood:2:1:maybe").ToRequirementConfigs());
     Assert.Empty(StringList.Parse("a:1, a:2").ToDictionary());
     Assert.Empty(StringList.Parse("a").ToDictionary());
-    Assert.Throws<NullReferenceException>(() => StringList.Parse("LibMissing:1").ToRequirements());
+    Assert.Empty(StringList.Parse("LibMissing:1").ToRequirements());
   }
 
   [Fact]
@@ -98,6 +98,7 @@ public class LibraryTests : GameTest {
         Assert.Same(prefab, GlobalStatic.GetPrefab("LibPiece(Clone)"));
         Assert.Same(prefab.GetComponent<Piece>(), GlobalStatic.GetPrefab<Piece>("LibPiece", on));
         Assert.Same(prefab, GlobalStatic.GetPrefab("LibPiece".GetStableHashCode()));
+        Assert.Same(prefab.GetComponent<Piece>(), GlobalStatic.GetPrefab<Piece>("LibPiece".GetStableHashCode(), on));
         Assert.True(GlobalStatic.TryGetPrefab("LibItem".GetStableHashCode(), out ItemDrop drop, on));
         Assert.Same(item.GetComponent<ItemDrop>(), drop);
         Assert.False(GlobalStatic.TryGetPrefab("LibNothing", out _));
@@ -144,18 +145,19 @@ public class LibraryTests : GameTest {
   [Fact]
   public void J35_HotLoadRunsOnceTracksAndRestores() {
     var mod = TestMod.Instance;
-    var hot = mod.HotPrefab;
+    var (hot, piece) = (mod.HotPrefab, mod.HotPiece);
     Assert.Equal(1, mod.PrefabInits);
-    Assert.True(hot);
+    Assert.True(hot && piece);
     var (old, scene) = (ZNetScene.instance, WakeScene());
     try {
       Assert.Equal(1, mod.PrefabInits);
       Assert.True(hot);
       mod.HotLoad.RestoreAll();
-      Assert.False(hot);
+      Assert.False(hot || piece);
     } finally {
       Leave(old, scene);
       if (!mod.HotPrefab) mod.HotLoad.Track(mod.HotPrefab = new GameObject("TestHotPrefab"));
+      if (!mod.HotPiece) mod.HotLoad.Track(mod.HotPiece = new GameObject("TestHotPiece"));
     }
   }
 

@@ -236,6 +236,8 @@ public class InputTests : GameTest {
       var def = zi.GetButtonDef("AutoRun");
       Assert.True(def.IsMappedTo(KeyCode.Q));
       Assert.False(def.RemapTo(KeyCode.Q));
+      Assert.True(def.RemapTo(KeyCode.Space) && !def.IsMappedTo(KeyCode.E));
+      Assert.True(def.RemapTo(KeyCode.LeftAlt) && def.IsMappedTo(KeyCode.LeftAlt));
       Assert.True(def.RemapTo(GamepadInput.L1, altKey: true, showHints: false));
       Assert.False(def.IsMappedTo(KeyCode.Q));
       Assert.Equal(new ZInput.ButtonPresentation("AutoRun", L1, true, false),

@@ -125,11 +125,10 @@ public static class ZInputExt {
   }
 
   /// <summary>
-  /// Compares the upper-cased path suffix to the enum name, so matching depends on how the path is
-  /// spelled.
+  /// True when the button's path is the key's path, whatever the case.
   /// </summary>
   public static bool IsMappedTo(this ZInput.ButtonDef def, KeyCode input) {
-    return def.GetActionPath().ToUpper().EndsWith(input.ToString());
+    return string.Equals(def.GetActionPath(), input.Path(), StringComparison.OrdinalIgnoreCase);
   }
 
   public static bool RemapTo(this ZInput.ButtonDef def, KeyCode newInput,

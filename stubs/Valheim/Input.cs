@@ -62,6 +62,7 @@ public class ZInput {
     ["JoyButtonY"] = new() { ["xbox"] = "y", ["ps5"] = "triangle" },
     ["L1"] = new() { ["xbox"] = "lb", ["ps5"] = "l1" },
     ["R1"] = new() { ["xbox"] = "rb", ["ps5"] = "r1" },
+    ["JoyLStickPress"] = new() { ["xbox"] = "ls", ["ps5"] = "l3" },
   };
 
   private static readonly string[] DefaultButtons = [
@@ -250,7 +251,9 @@ public class Localization {
 
   public void AddWord(string key, string text) => m_translations[key] = text;
 
-  public string Localize(string text) => Word.Replace(text, match => Translate(match.Groups[1].Value));
+  /// <summary>A gamepad key shows as a bare sprite tag, without the yellow bold brackets written around it.</summary>
+  public string Localize(string text) => Word.Replace(text, match => Translate(match.Groups[1].Value))
+    .Replace("[<color=yellow><b><sprite=", "<sprite=").Replace("\"></b></color>]", "\">");
 
   public string Localize(string text, params string[] words) {
     for (var i = 0; i < words.Length; i++) text = text.Replace("$" + (i + 1), Localize(words[i]));

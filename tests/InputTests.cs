@@ -115,9 +115,13 @@ public class InputTests : GameTest {
       Configs.InteractAltKey.Value = KeyCode.LeftAlt;
       ZInput.instance.Reset();
 
-      Assert.Equal(Text("Chest", Use, AltNew), Crosshair(player, target, "Chest", Alt, Use));
-      Hit(LAlt, player.Update);
-      Assert.True(target.Alt);
+      foreach (var pad in new[] { false, true, false }) {
+        ZInput.GamepadActive = pad;
+        Assert.Equal(Text("Chest", Use, AltNew), Crosshair(player, target, "Chest", Alt, Use));
+        target.Alt = null;
+        Hit(pad ? "<Gamepad>/buttonEast" : LAlt, player.Update);
+        Assert.True(target.Alt);
+      }
       target.Alt = null;
       Crosshair(player, target, "Chest", Use);
       Hit(LAlt, player.Update);
@@ -130,6 +134,7 @@ public class InputTests : GameTest {
       Hit("<Keyboard>/e", player.Update);
       Assert.True(target.Alt);
     } finally {
+      ZInput.GamepadActive = false;
       ZInput.Release("<Keyboard>/leftShift");
       Configs.InteractAltKey.Value = KeyCode.LeftAlt;
       Configs.InteractAltUseShiftE.Value = false;

@@ -30,10 +30,15 @@ namespace Bravetix.Lib.Controls
 
 		private static string _interactPrimaryPatternCache;
 		private static string _interactSecondaryPatternCache;
+		/// <summary>
+		/// The device the patterns were built for: keys show as sprites on a gamepad, so a change
+		/// of device clears them.
+		/// </summary>
+		private static bool _isGamepadCache;
 
 		/// <summary>
 		/// Localized once and reused every frame; ClearCache resets it to null so the next read
-		/// rebuilds it after a key or layout change.
+		/// rebuilds it after a key, layout or device change.
 		/// </summary>
 		private static string InteractPrimaryPattern =>
 			_interactPrimaryPatternCache ??= (UI.PromptInteract).Localize().GlyphFix();
@@ -62,6 +67,7 @@ namespace Bravetix.Lib.Controls
 			_interactPrimaryPatternCache = null;
 			_interactSecondaryPatternCache = null;
 			Array.Clear(InteractAltPromptsCache, 0, InteractAltPromptsCache.Length);
+			_isGamepadCache = ZInput.IsGamepadActive();
 		}
 
 		private static bool _isRegistered = false;
@@ -161,6 +167,8 @@ namespace Bravetix.Lib.Controls
 		{
 			// Runs after vanilla builds the crosshair text, so the rewrite below sees the final
 			// hover string every frame.
+			if (_isGamepadCache != ZInput.IsGamepadActive())
+				ClearCache();
 			if (player.HasHoverText(out var hover))
 				hover.ReplaceInteractAltPrompt();
 		}

@@ -122,6 +122,9 @@ public class InputTests : GameTest {
         Hit(pad ? "<Gamepad>/buttonEast" : LAlt, player.Update);
         Assert.True(target.Alt);
       }
+      Configs.InteractAltKey.Value = KeyCode.None;
+      Assert.Equal(Text("Chest", Alt, Use), Crosshair(player, target, "Chest", Alt, Use));
+      Configs.InteractAltKey.Value = KeyCode.LeftAlt;
       target.Alt = null;
       Crosshair(player, target, "Chest", Use);
       Hit(LAlt, player.Update);

@@ -169,7 +169,7 @@ namespace Bravetix.Lib.Controls
 			// hover string every frame.
 			if (_isGamepadCache != ZInput.IsGamepadActive())
 				ClearCache();
-			if (player.HasHoverText(out var hover))
+			if (IsDefinedKey && player.HasHoverText(out var hover))
 				hover.ReplaceInteractAltPrompt();
 		}
 

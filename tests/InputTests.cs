@@ -86,6 +86,10 @@ public class InputTests : GameTest {
       Configs.GamepadRadialMenu.Value = false;
       ZInput.instance.Reset();
       Assert.Null(Def("JoyRadial"));
+      player.m_guardianPowerCooldown = 0f;
+      ZInput.Press(L1);
+      Hit(North, InventoryGui.instance.Update);
+      Assert.Equal((false, 5f), (InventoryGui.IsVisible(), player.m_guardianPowerCooldown));
     } finally {
       ZInput.Release(L1);
       ZInput.Release(North);

@@ -209,10 +209,11 @@ internal static class GamepadRemap
                 if (BravetixMod.RequireGamepadRemap && ZInput.IsGamepadActive() && ZInput.InputLayout == InputLayout.buttons_normal)
                 {
                     var isAlt = ZInput.GetButton(ControlInputs.JoyAlt);
-                    var isGPHeld = ControlInputs.GetButtonPressQuick("JoyGP");
+                    var isGPHeld = ModLib.Configs.GamepadRadialMenu.Value ? ControlInputs.GetButtonPressQuick("JoyGP") : ZInput.GetButtonDown("JoyGP");
 
-                    // Alt plus a quick GP press starts the guardian power and skips opening the
-                    // inventory, because Y would otherwise also open it.
+                    // Alt plus a GP press (a quick one while Y also holds the radial) starts the
+                    // guardian power and skips opening the inventory, because Y would otherwise
+                    // also open it.
                     if (isAlt && isGPHeld)
                     {
                         if (Player.m_localPlayer) Player.m_localPlayer.StartGuardianPower();

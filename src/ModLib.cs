@@ -104,7 +104,7 @@ public class ModLib : BravetixMod<ModLib> {
       GamepadRadialMenu = LibConfig.Define(false, "Controls", "Gamepad radial menu - Enable", true,
         "Keep the radial menu inputs (turning them on again needs a restart)");
       GamepadRadialMenuDuration = LibConfig.Define(false, "Controls", "Gamepad radial menu hold time", 0.5f,
-        LibConfig.AcceptRange(0.1f, 3f), "Seconds to hold the button that opens the radial menu");
+        LibConfig.AcceptRange(0.3f, 3f), "Seconds to hold the button that opens the radial menu");
       InteractAltKey = LibConfig.Define(false, "Controls", "Interact alt key", KeyCode.LeftAlt,
         "Key held with Use for the alternate interaction (None turns it off)");
       InteractAltUseShiftE = LibConfig.Define(false, "Controls", "Interact alt keeps Shift+E", false,

@@ -83,6 +83,10 @@ public class InputTests : GameTest {
       Assert.True(Hud.instance.m_radialOpen);
 
       ZInput.Release(North);
+      Hud.instance.m_radialOpen = false;
+      Configs.GamepadRadialMenuDuration.Value = 0.1f;
+      Hit(North, () => { Frame.Step(0.25f); player.HandleRadialInput(); });
+      Assert.False(Hud.instance.m_radialOpen);
       Configs.GamepadRadialMenu.Value = false;
       ZInput.instance.Reset();
       Assert.Null(Def("JoyRadial"));

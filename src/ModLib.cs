@@ -106,7 +106,7 @@ public class ModLib : BravetixMod<ModLib> {
       GamepadRadialMenuDuration = LibConfig.Define(false, "Controls", "Gamepad radial menu hold time", 0.5f,
         LibConfig.AcceptRange(0.3f, 3f), "Seconds to hold the button that opens the radial menu");
       InteractAltKey = LibConfig.Define(false, "Controls", "Interact alt key", KeyCode.LeftAlt,
-        "Key held with Use for the alternate interaction (None turns it off)");
+        "Key that alone fires the alternate interaction of the hovered object (None turns it off)");
       InteractAltUseShiftE = LibConfig.Define(false, "Controls", "Interact alt keeps Shift+E", false,
         "Keep the game's Shift+E alternate placement while the interact alt key is set");
 

@@ -130,6 +130,7 @@ public class InputTests : GameTest {
         Hit(pad ? "<Gamepad>/buttonEast" : LAlt, player.Update);
         Assert.True(target.Alt);
       }
+      Assert.Contains("alone fires the alternate interaction", Configs.InteractAltKey.Description.Description);
       Configs.InteractAltKey.Value = KeyCode.None;
       Assert.Equal(Text("Chest", Alt, Use), Crosshair(player, target, "Chest", Alt, Use));
       Configs.InteractAltKey.Value = KeyCode.LeftAlt;

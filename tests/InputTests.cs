@@ -272,7 +272,7 @@ public class InputTests : GameTest {
       Assert.Equal("xbox", zi.GetGamepadPlatform());
       ZInput.CurrentGlyph = GamepadGlyphs.PlayStation;
       Assert.Equal("ps5", zi.GetGamepadPlatform());
-      Assert.Equal("<sprite=\"xbox\" name=\"y\">", GamepadInput.JoyButtonY.ToSpriteString());
+      Assert.Equal("<sprite=\"ps5\" name=\"triangle\">", GamepadInput.JoyButtonY.ToSpriteString());
       Assert.Equal("Left Alt", KeyCode.LeftAlt.ToDisplayText());
     } finally {
       ZInput.CurrentGlyph = GamepadGlyphs.Auto;

@@ -1,25 +1,13 @@
-using System.Collections.Generic;
-
 namespace Bravetix.Lib
 {
     public static class InputExtStr
     {
         /// <summary>
-        /// Cache of bound action names per gamepad button, filled on first lookup and never
-        /// cleared, so later rebinds are not reflected.
+        /// Looked up on each call, so the current binding shows after a rebind.
         /// </summary>
-        private static readonly Dictionary<GamepadInput, string> ButtonActionStringCache = new();
-
         public static string ToActionString(this GamepadInput gamepadButton)
         {
-            if (ButtonActionStringCache.TryGetValue(gamepadButton, out var actionText))
-            {
-                return actionText;
-            }
-
-            actionText = ZInput.instance.GetBoundActionString(gamepadButton);
-            // The assignment expression stores the result and returns it in one step.
-            return ButtonActionStringCache[gamepadButton] = actionText;
+            return ZInput.instance.GetBoundActionString(gamepadButton);
         }
 
         public static string ToSpriteString(this GamepadInput gamepadButton)
@@ -27,9 +15,9 @@ namespace Bravetix.Lib
             var actionString = ToActionString(gamepadButton);
             if (ZInput.s_gamepadSpriteMap.TryGetValue(actionString, out var output))
             {
-                // Only the "xbox" sprite set is used, whatever the connected controller.
-                var spriteName = output["xbox"];
-                return $"<sprite=\"xbox\" name=\"{spriteName}\">";
+                // The sprite set follows the gamepad platform, as ZInputExt.GetSpriteTag does.
+                var platform = ZInput.instance.GetGamepadPlatform();
+                return $"<sprite=\"{platform}\" name=\"{output[platform]}\">";
             }
 
             // An empty string means the action has no sprite entry, so callers can append the

@@ -83,9 +83,17 @@ public class InputTests : GameTest {
       Assert.True(Hud.instance.m_radialOpen);
 
       ZInput.Release(North);
+      Hud.instance.m_radialOpen = false;
+      Configs.GamepadRadialMenuDuration.Value = 0.1f;
+      Hit(North, () => { Frame.Step(0.25f); player.HandleRadialInput(); });
+      Assert.False(Hud.instance.m_radialOpen);
       Configs.GamepadRadialMenu.Value = false;
       ZInput.instance.Reset();
       Assert.Null(Def("JoyRadial"));
+      player.m_guardianPowerCooldown = 0f;
+      ZInput.Press(L1);
+      Hit(North, InventoryGui.instance.Update);
+      Assert.Equal((false, 5f), (InventoryGui.IsVisible(), player.m_guardianPowerCooldown));
     } finally {
       ZInput.Release(L1);
       ZInput.Release(North);
@@ -115,9 +123,17 @@ public class InputTests : GameTest {
       Configs.InteractAltKey.Value = KeyCode.LeftAlt;
       ZInput.instance.Reset();
 
-      Assert.Equal(Text("Chest", Use, AltNew), Crosshair(player, target, "Chest", Alt, Use));
-      Hit(LAlt, player.Update);
-      Assert.True(target.Alt);
+      foreach (var pad in new[] { false, true, false }) {
+        ZInput.GamepadActive = pad;
+        Assert.Equal(Text("Chest", Use, AltNew), Crosshair(player, target, "Chest", Alt, Use));
+        target.Alt = null;
+        Hit(pad ? "<Gamepad>/buttonEast" : LAlt, player.Update);
+        Assert.True(target.Alt);
+      }
+      Assert.Contains("alone fires the alternate interaction", Configs.InteractAltKey.Description.Description);
+      Configs.InteractAltKey.Value = KeyCode.None;
+      Assert.Equal(Text("Chest", Alt, Use), Crosshair(player, target, "Chest", Alt, Use));
+      Configs.InteractAltKey.Value = KeyCode.LeftAlt;
       target.Alt = null;
       Crosshair(player, target, "Chest", Use);
       Hit(LAlt, player.Update);
@@ -130,6 +146,7 @@ public class InputTests : GameTest {
       Hit("<Keyboard>/e", player.Update);
       Assert.True(target.Alt);
     } finally {
+      ZInput.GamepadActive = false;
       ZInput.Release("<Keyboard>/leftShift");
       Configs.InteractAltKey.Value = KeyCode.LeftAlt;
       Configs.InteractAltUseShiftE.Value = false;
@@ -236,6 +253,8 @@ public class InputTests : GameTest {
       var def = zi.GetButtonDef("AutoRun");
       Assert.True(def.IsMappedTo(KeyCode.Q));
       Assert.False(def.RemapTo(KeyCode.Q));
+      Assert.True(def.RemapTo(KeyCode.Space) && !def.IsMappedTo(KeyCode.E));
+      Assert.True(def.RemapTo(KeyCode.LeftAlt) && def.IsMappedTo(KeyCode.LeftAlt));
       Assert.True(def.RemapTo(GamepadInput.L1, altKey: true, showHints: false));
       Assert.False(def.IsMappedTo(KeyCode.Q));
       Assert.Equal(new ZInput.ButtonPresentation("AutoRun", L1, true, false),
@@ -253,7 +272,7 @@ public class InputTests : GameTest {
       Assert.Equal("xbox", zi.GetGamepadPlatform());
       ZInput.CurrentGlyph = GamepadGlyphs.PlayStation;
       Assert.Equal("ps5", zi.GetGamepadPlatform());
-      Assert.Equal("<sprite=\"xbox\" name=\"y\">", GamepadInput.JoyButtonY.ToSpriteString());
+      Assert.Equal("<sprite=\"ps5\" name=\"triangle\">", GamepadInput.JoyButtonY.ToSpriteString());
       Assert.Equal("Left Alt", KeyCode.LeftAlt.ToDisplayText());
     } finally {
       ZInput.CurrentGlyph = GamepadGlyphs.Auto;

@@ -19,12 +19,12 @@ public static class InventoryUI
     public static event Action<InventoryGrid, InventoryElement, ItemDrop.ItemData> UpdateGridElement;
 
     /// <summary>
-    ///   Event fired before the inventory grid will be cleared
+    ///   Event fired when the inventory grid's elements have been cleared, before they are rebuilt
     /// </summary>
     public static event Action<InventoryGrid> ClearGridElements;
 
     /// <summary>
-    ///   Patch to the start of the InventoryGrid.UpdateGui method to fire the ClearGridElements event
+    ///   Patch the InventoryGrid.UpdateGui method, just after its element list is cleared, to fire the ClearGridElements event
     /// </summary>
     /// <param name="codes">IL instructions</param>
     /// <param name="gen">IL generator</param>

@@ -14,7 +14,7 @@ internal static class FixIsInsideBurningArea
 	private static IEnumerable<CodeInstruction> EffectArea_IsPointPlus025InsideBurningArea(
 		IEnumerable<CodeInstruction> codes)
 	{
-		CodeMatch[] serachSequence =
+		CodeMatch[] searchSequence =
 		[
 			new(OpCodes.Ldarg_0),
 			new(OpCodes.Call, AccessTools.DeclaredMethod(typeof(Bounds), nameof(Bounds.Contains))),
@@ -24,7 +24,7 @@ internal static class FixIsInsideBurningArea
 		// The intercept goes after the Bounds.Contains branch; it takes the bool result and a
 		// reference to local slot 1, the current area entry.
 		return new CodeMatcher(codes)
-			.MatchEndForward(serachSequence)
+			.MatchEndForward(searchSequence)
 			.ThrowIfInvalid("Unable to match IL sequence")
 			.Insert([
 				new CodeInstruction(OpCodes.Ldloca_S, (byte)1),

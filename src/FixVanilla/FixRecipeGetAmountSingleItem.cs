@@ -15,7 +15,7 @@ internal static class FixRecipeGetAmountSingleItem
 		System.Func<ItemData, int> targetFor = SingleReqItemQuality_Intercept;
 		// Matches the last read of req.m_quality and swaps that field load for a call, so a null
 		// req gives 1 where the field read would have failed.
-		CodeMatch[] serachSquence =
+		CodeMatch[] searchSequence =
 		[
 			new(OpCodes.Ldarg_3), // load the req out
 			new(OpCodes.Ldind_Ref), // load the req value
@@ -23,7 +23,7 @@ internal static class FixRecipeGetAmountSingleItem
 		];
 		return new CodeMatcher(codes)
 			.End()
-			.MatchEndBackwards(serachSquence)
+			.MatchEndBackwards(searchSequence)
 			.ThrowIfInvalid("Unable to match IL")
 			.Set(OpCodes.Call, targetFor.Method)
 			.InstructionEnumeration();

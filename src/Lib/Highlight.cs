@@ -96,7 +96,7 @@ public static class Highlight {
 
     var outline = piece.GetOutline();
 
-    void stopAndCleanup() {
+    void StopAndCleanup() {
       // Only the operation still registered for the piece may clean up, so a finished older effect
       // cannot hide a newer outline.
       if (!FxOperations.TryGetValue(piece, out var value) || value != operation) return;
@@ -113,7 +113,7 @@ public static class Highlight {
       // suspended.
       if (operation.IsCancelled) yield break;
 
-      stopAndCleanup();
+      StopAndCleanup();
       yield break;
     }
 
@@ -130,7 +130,7 @@ public static class Highlight {
       if (operation.IsCancelled) yield break;
     }
 
-    stopAndCleanup();
+    StopAndCleanup();
   }
 
   private static void StopFX(Piece piece) {

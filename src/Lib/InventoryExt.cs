@@ -55,23 +55,23 @@ namespace Bravetix.Lib
         {
             // Grid positions and equip flags are captured before removal, because removing and
             // re-adding can change them.
-            var pos1 = thisItem.m_gridPos;
-            var pos2 = otherItem.m_gridPos;
+            var thisPos = thisItem.m_gridPos;
+            var otherPos = otherItem.m_gridPos;
 
-            var equipped1 = thisItem.m_equipped;
-            var equipped2 = otherItem.m_equipped;
+            var thisEquipped = thisItem.m_equipped;
+            var otherEquipped = otherItem.m_equipped;
 
             thisInv.RemoveItem(thisItem);
             otherInv.RemoveItem(otherItem);
 
             // Each item goes into the slot the other one held, across the two inventories.
-            thisInv.AddItem(otherItem, pos1);
-            otherInv.AddItem(thisItem, pos2);
+            thisInv.AddItem(otherItem, thisPos);
+            otherInv.AddItem(thisItem, otherPos);
 
             var player = Player.m_localPlayer;
 
             // When both items were equipped, both stay equipped.
-            if (equipped1 && !equipped2)
+            if (thisEquipped && !otherEquipped)
             {
                 player.UnequipItem(thisItem, triggerEquipEffects: false);
                 // The new item is equipped only when it can take the same slot, meaning the same
@@ -81,7 +81,7 @@ namespace Bravetix.Lib
                     player.EquipItem(otherItem, false);
                 }
             }
-            else if (equipped2 && !equipped1)
+            else if (otherEquipped && !thisEquipped)
             {
                 player.UnequipItem(otherItem, triggerEquipEffects: false);
                 if (thisItem.m_shared.m_itemType == otherItem.m_shared.m_itemType || (thisItem.IsWeapon() && otherItem.IsWeapon()))

@@ -130,8 +130,8 @@ namespace Bravetix.Lib
 
             // With a mouse, focus is tested by converting the pointer into the element's local
             // space and checking its rect.
-            var e = (RectTransform)element.transform;
-            return e.rect.Contains(e.InverseTransformPoint(ZInput.pointerPosition));
+            var rectTransform = (RectTransform)element.transform;
+            return rectTransform.rect.Contains(rectTransform.InverseTransformPoint(ZInput.pointerPosition));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Bravetix.Lib
             {
                 // Only texts containing both '<' and '>' can carry tags, which skips the regex
                 // work for the rest.
-                if (include(key) && text.Contains("<") && text.Contains(">"))
+                if (Include(key) && text.Contains("<") && text.Contains(">"))
                 {
                     translationKeys.Add(key);
                 }
@@ -30,7 +30,7 @@ namespace Bravetix.Lib
             }
         }
 
-        internal static bool include(string text)
+        internal static bool Include(string text)
         {
             // Each configured entry is treated as a regex pattern; a key is included if any of
             // them matches.

@@ -72,13 +72,13 @@ namespace Bravetix.Lib
         /// </summary>
         public static float DistanceToXZ(this Vector3 source, Vector3 target)
         {
-            Vector3 normalized0 = source;
-            normalized0.y = 0;
+            Vector3 flatSource = source;
+            flatSource.y = 0;
 
-            Vector3 normalized1 = target;
-            normalized1.y = 0;
+            Vector3 flatTarget = target;
+            flatTarget.y = 0;
 
-            return Vector3.Distance(normalized0, normalized1);
+            return Vector3.Distance(flatSource, flatTarget);
         }
 
         public static float DistanceTo(this GameObject self, GameObject target)

@@ -135,7 +135,7 @@ internal static class GamepadRemap
     [HarmonyPatch]
     private static class JoyAltHide
     {
-        static bool bypass(Character character)
+        static bool InterceptInPlaceMode(Character character)
         {
             if (BravetixMod.RequireGamepadRemap == false)
             {
@@ -162,11 +162,11 @@ internal static class GamepadRemap
         [HarmonyPriority(Priority.Last)]
         static IEnumerable<CodeInstruction> Player_Update(IEnumerable<CodeInstruction> codes)
         {
-            var InPlaceMode = AccessTools.Method(typeof(Character), nameof(Character.InPlaceMode));
+            var inPlaceMode = AccessTools.Method(typeof(Character), nameof(Character.InPlaceMode));
 
-            // Every InPlaceMode call in Player.Update is routed through bypass, which takes the
-            // same Character argument, so the call site signature still matches.
-            return Transpilers.MethodReplacer(codes, InPlaceMode, ((Func<Character, bool>)bypass).Method);
+            // Every InPlaceMode call in Player.Update is routed through InterceptInPlaceMode, which
+            // takes the same Character argument, so the call site signature still matches.
+            return Transpilers.MethodReplacer(codes, inPlaceMode, ((Func<Character, bool>)InterceptInPlaceMode).Method);
         }
     }
 
@@ -198,9 +198,9 @@ internal static class GamepadRemap
         [HarmonyPriority(Priority.VeryLow)]
         static IEnumerable<CodeInstruction> InventoryGui_Update(IEnumerable<CodeInstruction> codes)
         {
-            var Activate = AccessTools.DeclaredMethod(typeof(InventoryGui), nameof(InventoryGui.Show));
+            var show = AccessTools.DeclaredMethod(typeof(InventoryGui), nameof(InventoryGui.Show));
 
-            return Transpilers.MethodReplacer(codes, Activate, ((Action<InventoryGui, Container, int>)InterceptInventoryGuiShow).Method);
+            return Transpilers.MethodReplacer(codes, show, ((Action<InventoryGui, Container, int>)InterceptInventoryGuiShow).Method);
 
             void InterceptInventoryGuiShow(InventoryGui gui, Container container, int activeGroup)
             {
@@ -237,14 +237,14 @@ internal static class GamepadRemap
             // while the remap is active. With the remap off, the original "JoyGP" is returned and
             // behaviour is unchanged.
             return Transpilers.Manipulator(codes,
-                instructions => instructions.Is(OpCodes.Ldstr, "JoyGP"),
-                instructions =>
+                instruction => instruction.Is(OpCodes.Ldstr, "JoyGP"),
+                instruction =>
                 {
-                    instructions.opcode = OpCodes.Call;
-                    instructions.operand = ((Func<string>)bypass).Method;
+                    instruction.opcode = OpCodes.Call;
+                    instruction.operand = ((Func<string>)InterceptJoyGP).Method;
                 });
 
-            string bypass()
+            string InterceptJoyGP()
             {
                 if (BravetixMod.RequireGamepadRemap == false)
                 {

@@ -95,15 +95,14 @@ namespace Bravetix.Lib.Controls
 			// Clears earlier bindings first, because this handler can run again each time inputs
 			// are registered.
 			InputAction.RemoveButtons();
-			// The Default layout binds the east button and every other layout the south button;
-			// the variable name is kept as written.
-			GamepadInput buttonSouth = ZInput.InputLayout switch
+			// The Default layout binds the east button and every other layout the south button.
+			GamepadInput interactAltButton = ZInput.InputLayout switch
 			{
 				InputLayout.Default => GamepadInput.ButtonEast,
 				_ => GamepadInput.ButtonSouth,
 			};
-			Logging<ModLib>.Info($"Add InteractAlt Gamepad: {buttonSouth}");
-			InputAction.AddButton(buttonSouth, false, true);
+			Logging<ModLib>.Info($"Add InteractAlt Gamepad: {interactAltButton}");
+			InputAction.AddButton(interactAltButton, false, true);
 
 			KeyCode altKey = ModLib.Configs.InteractAltKey.Value;
 			// Remove AutoRun conflict

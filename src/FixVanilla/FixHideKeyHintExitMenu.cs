@@ -11,6 +11,6 @@ internal static class FixHideKeyHintExitMenu
 	internal static void KeyHints_Awake()
 	{
 		Logging<ModLib>.Info("Hiding KeyHint: Inventory.ExitMenu");
-		KeyHint.SetVisible(HintType.Inventory, "ExitMenu", false);
+		KeyHint.SetVisible(HintType.Inventory, HintName.ExitMenu, false);
 	}
 }

@@ -8,7 +8,7 @@ namespace Bravetix.Lib
         {
             ModLib.Info("Applying configs to remove rich text tags from translations");
 
-            var translationKeys = new System.Collections.Generic.List<string>();
+            var translationKeys = new List<string>();
             var translations = instance.m_translations;
 
             // Matching keys are collected first, then rewritten in a second loop, because changing
@@ -34,7 +34,7 @@ namespace Bravetix.Lib
         {
             // Each configured entry is treated as a regex pattern; a key is included if any of
             // them matches.
-            return System.Linq.Enumerable.Any(ModLib.Configs.RemoveRichTextFromTranslations.Value, key => Regex.Match(text, key).Success);
+            return ModLib.Configs.RemoveRichTextFromTranslations.Value.Any(key => Regex.Match(text, key).Success);
         }
     }
 }

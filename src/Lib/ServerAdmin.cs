@@ -22,7 +22,7 @@ static class ServerAdmin
     /// </summary>
     static bool IsModServerDevCommandsInstalled => Chainloader.PluginInfos.ContainsKey("server_devcommands");
     static bool IsConfigsAllow => ModLib.Configs.AdminAllowServerCommands.Value && !IsModServerDevCommandsInstalled;
-    static bool IsDedicatedServer => (bool)ZNet.instance && ZNet.instance.IsDedicated();
+    static bool IsDedicatedServer => ZNet.instance && ZNet.instance.IsDedicated();
     static bool _bypassCheat;
 
     /// <summary>

@@ -99,8 +99,8 @@ public static class ZInputExt {
       if ((altKey == null || altKey == self.AltKey) &&
         (showHints == null || self.GetPresentations().All(p => p.ShowHints == showHints)) &&
         (rebindable == null || rebindable == self.Rebindable) &&
-        (repeatDelay == null || Mathf.Approximately((float)repeatDelay, self.m_repeatDelay)) &&
-        (repeatInterval == null || Mathf.Approximately((float)repeatInterval, self.m_repeatInterval))) {
+        (repeatDelay == null || Mathf.Approximately(repeatDelay.Value, self.m_repeatDelay)) &&
+        (repeatInterval == null || Mathf.Approximately(repeatInterval.Value, self.m_repeatInterval))) {
         // Remap is the same, so return false to signal nothing was done
         return false;
       }
@@ -114,11 +114,11 @@ public static class ZInputExt {
     }
 
     if (repeatDelay != null) {
-      self.m_repeatDelay = (float)repeatDelay;
+      self.m_repeatDelay = repeatDelay.Value;
     }
 
     if (repeatInterval != null) {
-      self.m_repeatInterval = (float)repeatInterval;
+      self.m_repeatInterval = repeatInterval.Value;
     }
 
     return true;

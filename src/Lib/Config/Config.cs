@@ -115,9 +115,7 @@ namespace Bravetix.Lib.Config
 				tags: new object[] { admin });
 			// Binding the same section and key again returns the existing entry, so defaultValue
 			// and the description apply only on the first bind.
-			var setting = File.Bind<T>(section, key, defaultValue, configDescription);
-
-			return setting;
+			return File.Bind<T>(section, key, defaultValue, configDescription);
 		}
 
 		/// <summary>

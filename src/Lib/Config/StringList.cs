@@ -208,9 +208,8 @@ namespace Bravetix.Lib.Config
 		public override string ToString()
 		{
 			// Trim each element, and join with ", " delimiter
-			var list = this
+			return this
 				.Select(s => s.Trim()).Join(delimiter: $"{ElementSeparator} ");
-			return list;
 		}
 	}
 

@@ -112,7 +112,7 @@ public class ActionString
     {
         // Gamepad buttons are stored under the Joy-prefixed name so ToString can return the
         // matching action while a gamepad is active.
-        AddButtonInternal($"Joy{Name}", input.Path(), altKey, showHints, rebindable, repeatDelay, repeatInterval);
+        AddButtonInternal(_joyName, input.Path(), altKey, showHints, rebindable, repeatDelay, repeatInterval);
     }
 
     /// <summary>
@@ -177,7 +177,7 @@ public class ActionString
     {
         Logging<ModLib>.Info($"Remove ActionString Buttons: {Name}");
         ZInput.instance.RemoveButton(Name);
-        ZInput.instance.RemoveButton($"Joy{Name}");
+        ZInput.instance.RemoveButton(_joyName);
     }
 
     private static void RemoveAll(Assembly assembly)

@@ -41,9 +41,9 @@ namespace Bravetix.Lib.Controls
 		/// rebuilds it after a key, layout or device change.
 		/// </summary>
 		private static string InteractPrimaryPattern =>
-			_interactPrimaryPatternCache ??= (UI.PromptInteract).Localize().GlyphFix();
+			_interactPrimaryPatternCache ??= UI.PromptInteract.Localize().GlyphFix();
 		private static string InteractSecondaryPattern =>
-			_interactSecondaryPatternCache ??= (UI.PromptInteractAlt).Localize().GlyphFix();
+			_interactSecondaryPatternCache ??= UI.PromptInteractAlt.Localize().GlyphFix();
 
 		private static readonly string[] InteractAltPrompts = [
 			"[<color=yellow><b>$KEY_AltKeys + $KEY_Use</b></color>]",

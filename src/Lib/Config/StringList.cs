@@ -68,8 +68,6 @@ namespace Bravetix.Lib.Config
 			return new StringList(src);
 		}
 
-
-
 		// Setup TypeConverter for Configuration processing.
 		static StringList() => AddToTomlTypeConverter();
 		private static void AddToTomlTypeConverter()

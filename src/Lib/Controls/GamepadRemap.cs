@@ -59,8 +59,6 @@ internal static class GamepadRemap
             }
         }
 
-
-
         // Alt Place prompt presentation
         ZInput.instance.GetButtonDef("JoyAltPlace").UpdatePresentation(null, null, false);
 
@@ -122,11 +120,6 @@ internal static class GamepadRemap
         ZInput.instance.GetButtonDef("JoyRadialSecondaryInteract").UpdatePresentation(null, null, false);
     }
 
-
-
-
-
-
     /// <summary>
     /// Updates the game to use Select button for non-remap-safe actions.
     /// ALT-keys is the primary button for crafting and placement modifiers
@@ -170,23 +163,6 @@ internal static class GamepadRemap
         }
     }
 
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
     /// <summary>
     /// Updates the Guardian Power key so it doesn't conflict with L1 vault/switch weapon sets
     /// </summary>
@@ -225,8 +201,6 @@ internal static class GamepadRemap
             }
         }
 
-
-
         [HarmonyTranspiler]
         [HarmonyPatch(typeof(Player), nameof(Player.Update))]
         [HarmonyPriority(Priority.VeryLow)]
@@ -255,8 +229,6 @@ internal static class GamepadRemap
             }
         }
     }
-
-
 
     /// <summary>
     /// Updates the game so that tapping the Y button will open up the inventory, which is now better suited on the D-Pad
@@ -302,15 +274,6 @@ internal static class GamepadRemap
                 .InstructionEnumeration();
         }
     }
-
-
-
-
-
-
-
-
-
 
     /// <summary>
     /// Updates the Sit button remap to use L1 for ALT key instead of Start. 

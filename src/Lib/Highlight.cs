@@ -32,14 +32,14 @@ public static class Highlight {
   }
 
   /// <summary>Highlight a piece in a specific color</summary>
-  /// <param name="piece">Piece to hilight with the given color and effect</param>
+  /// <param name="piece">Piece to highlight with the given color and effect</param>
   /// <param name="blink">True to add a "blink" effect (Note: subsequent calls with blink == false stops blinking). Otherwise no FX.</param>
   /// <param name="color">Color to apply to the piece highlighting. Default: <see cref="ModLib.Configs.DefaultHighlightColor"/></param>
   public static void Select(Piece piece, bool blink, Color color = default)
     => Select(piece, -1f, blink, color);
 
   /// <summary>Highlight a piece in a specific color</summary>
-  /// <param name="piece">Piece to hilight with the given color and effect</param>
+  /// <param name="piece">Piece to highlight with the given color and effect</param>
   /// <param name="duration">Number of seconds before clearing any highlight effect. Use <see cref="Unselect"/> to clear highlights immediately.</param>
   /// <param name="blink">True to add a "blink" effect (Note: subsequent calls with blink == false stops blinking). Otherwise no FX.</param>
   /// <param name="color">Color to apply to the piece highlighting. Default: <see cref="ModLib.Configs.DefaultHighlightColor"/></param>

@@ -13,7 +13,7 @@ namespace Bravetix.Lib.Events;
 public static class InventoryUI
 {
     /// <summary>
-    ///   Event fired when a the UI element in a grid is updated. The event fires after the default Valheim code.
+    ///   Event fired when the UI element in a grid is updated. The event fires after the default Valheim code.
     ///   For items we don't own, the ItemData instance will be empty and technically returns a "Void" item
     /// </summary>
     public static event Action<InventoryGrid, InventoryElement, ItemDrop.ItemData> UpdateGridElement;
